@@ -1,0 +1,106 @@
+using UnityEngine;
+using UnityEngine.UI;
+using System.IO;
+
+/// <summary>
+/// 背景画像管理 (デバッグログ強化版)
+/// </summary>
+public class BackgroundManager : MonoBehaviour
+{
+    [Header("Target References")]
+    public RawImage targetRawImage;
+    public GameObject selectionPanel;
+    public Transform contentArea;
+
+    [Header("Prefab Settings")]
+    public GameObject buttonPrefab; 
+
+    private string _folderPath;
+
+    void Start()
+    {
+        if (selectionPanel != null) selectionPanel.SetActive(false);
+        InitializeExternalFolder();
+    }
+
+    private void InitializeExternalFolder()
+    {
+        string parent = Directory.GetParent(Application.dataPath).FullName;
+        _folderPath = Path.Combine(parent, "Backgrounds");
+        
+        if (!Directory.Exists(_folderPath))
+        {
+            Directory.CreateDirectory(_folderPath);
+            Debug.Log($"[v0.6.3] フォルダを準備しました: {_folderPath}");
+        }
+        RefreshImageButtons();
+    }
+
+    public void TogglePanel()
+    {
+        if (selectionPanel == null) return;
+        
+        bool nextState = !selectionPanel.activeSelf;
+        selectionPanel.SetActive(nextState);
+        
+        if (nextState) RefreshImageButtons();
+    }
+
+    public void RefreshImageButtons()
+    {
+        if (contentArea == null || buttonPrefab == null) return;
+
+        // 古いボタンを削除
+        foreach (Transform child in contentArea)
+        {
+            Destroy(child.gameObject);
+        }
+
+        if (!Directory.Exists(_folderPath)) return;
+
+        string[] files = Directory.GetFiles(_folderPath);
+        foreach (var filePath in files)
+        {
+            string ext = Path.GetExtension(filePath).ToLower();
+            if (ext == ".jpg" || ext == ".jpeg" || ext == ".png" || ext == ".jfif" || ext == ".webp")
+            {
+                try
+                {
+                    byte[] bytes = File.ReadAllBytes(filePath);
+                    Texture2D tex = new Texture2D(2, 2);
+                    if (tex.LoadImage(bytes))
+                    {
+                        CreateButton(tex);
+                    }
+                    else
+                    {
+                        // LoadImageが失敗した場合のログ
+                        Debug.LogWarning($"画像データの展開に失敗しました（形式不備の可能性）: {filePath}");
+                    }
+                }
+                catch (System.Exception e)
+                {
+                    Debug.LogError($"ファイル読み込みエラー: {filePath}\n{e.Message}");
+                }
+            }
+        }
+    }
+
+    private void CreateButton(Texture2D tex)
+    {
+        GameObject btnObj = Instantiate(buttonPrefab, contentArea);
+        Sprite spr = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+        
+        btnObj.GetComponent<Image>().sprite = spr;
+        btnObj.GetComponent<Button>().onClick.AddListener(() => SetBackground(tex));
+    }
+
+    public void SetBackground(Texture2D tex)
+    {
+        if (targetRawImage != null)
+        {
+            targetRawImage.texture = tex;
+            selectionPanel.SetActive(false);
+        }
+    }
+}
