@@ -55,15 +55,14 @@ public class BHSimulationManager : MonoBehaviour
 
     void Start()
     {
+        // 初期位置
+        distanceKM = initialDistanceKM;
         UpdatePhysicalValues();
 
         // シュヴァルツシルト半径の500倍を10のべき乗で切り捨てたものをレンジとする
         double targetFinalRange = 500 * schwarzschildRadiusKM;
         double cubeBase = System.Math.Floor(System.Math.Log10(targetFinalRange));
         graphRangeKM = System.Math.Pow(10, cubeBase);
-        
-        // 初期位置
-        distanceKM = initialDistanceKM;
 
         ScaleBarManager scaleMan = FindObjectOfType<ScaleBarManager>();
         if (scaleMan != null)

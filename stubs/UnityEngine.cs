@@ -295,9 +295,7 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
 
     public static class Debug
@@ -329,7 +327,7 @@ namespace UnityEngine
         public TouchPhase phase;
     }
 
-    public enum TouchPhase { Began, Moved }
+    public enum TouchPhase { Moved }
 
     public static class Screen
     {
@@ -369,7 +367,7 @@ namespace UnityEngine
         public Vector3 GetPosition(int index) => _positions[index];
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     public class Canvas : Component
     {
