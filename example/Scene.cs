@@ -168,13 +168,16 @@ public class Scene
         s.AppendLine(ring.gameObject.activeSelf
             ? $"guide: size {ring.rectTransform.sizeDelta.x:0.#}, anchor ({ring.rectTransform.anchorMin.x:0.###}, {ring.rectTransform.anchorMin.y:0.###}), ring {RingVertexCount()} vertices"
             : "guide: off");
-        LineRenderer[] rays = rayManager.transform.Cast<Transform>().Select(t => t.GetComponent<LineRenderer>()).ToArray();
+        LineRenderer[] rays = Rays();
         s.AppendLine($"rays: {rays.Length}, ends " + string.Join(" ", rays.Select(r => r.GetPosition(r.positionCount - 1)).Select(p => $"({p.x:0.#}, {p.z:0.#})")));
         Texture2D background = rawImage.texture as Texture2D;
         s.Append(background == null ? "background: none" : $"background: {background.width} x {background.height}, {background.wrapMode}");
         s.Append($"; panel {(selectionPanel.activeSelf ? "open" : "closed")}, {contentArea.childCount} image buttons");
         return s.ToString();
     }
+
+    // The light rays LightRayManager made under itself
+    public LineRenderer[] Rays() => rayManager.transform.Cast<Transform>().Select(t => t.GetComponent<LineRenderer>()).ToArray();
 
     // Builds the ring's mesh as the canvas would
     public int RingVertexCount()

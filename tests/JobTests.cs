@@ -146,7 +146,7 @@ public class JobTests
         Assert.Equal(50f, icon.localPosition.z, 4);
         Assert.Equal((float)(Rs * 5e-7 * 20 * 2), icon.localScale.x, 3);
 
-        LineRenderer[] rays = scene.rayManager.transform.Cast<Transform>().Select(t => t.GetComponent<LineRenderer>()).ToArray();
+        LineRenderer[] rays = scene.Rays();
         Assert.Equal(20, rays.Length);
         Vector3 outer = rays[0].GetPosition(199);
         Assert.Equal(0f, outer.z, 4);

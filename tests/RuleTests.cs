@@ -59,7 +59,7 @@ public class RuleTests
     {
         Scene scene = JobTests.Start();
         scene.Step("");
-        LineRenderer ray = scene.rayManager.transform.Cast<Transform>().Select(t => t.GetComponent<LineRenderer>()).ElementAt(9);
+        LineRenderer ray = scene.Rays()[9];
         Vector3 last = ray.GetPosition(199);
         Assert.True(last.z > 0);
         foreach (int j in new[] { 175, 198 })
