@@ -16,6 +16,7 @@ public class BackgroundManager : MonoBehaviour
     public GameObject buttonPrefab; 
 
     private string _folderPath;
+    private Texture2D _keptTexture; // ボタン更新時に残した、表示中の背景
 
     void Start()
     {
@@ -50,9 +51,13 @@ public class BackgroundManager : MonoBehaviour
     {
         if (contentArea == null || buttonPrefab == null) return;
 
-        // 古いボタンを削除
+        // 古いボタンを削除（テクスチャとスプライトも。表示中の背景は残す）
         foreach (Transform child in contentArea)
         {
+            Sprite oldSprite = child.GetComponent<Image>().sprite;
+            if (targetRawImage != null && oldSprite.texture == targetRawImage.texture) _keptTexture = oldSprite.texture;
+            else Destroy(oldSprite.texture);
+            Destroy(oldSprite);
             Destroy(child.gameObject);
         }
 
@@ -76,6 +81,7 @@ public class BackgroundManager : MonoBehaviour
                     {
                         // LoadImageが失敗した場合のログ
                         Debug.LogWarning($"画像データの展開に失敗しました（形式不備の可能性）: {filePath}");
+                        Destroy(tex);
                     }
                 }
                 catch (System.Exception e)
@@ -99,6 +105,8 @@ public class BackgroundManager : MonoBehaviour
     {
         if (targetRawImage != null)
         {
+            // 残しておいた以前の背景を破棄
+            if (_keptTexture != null && _keptTexture != tex) Destroy(_keptTexture);
             targetRawImage.texture = tex;
             selectionPanel.SetActive(false);
         }

@@ -19,13 +19,23 @@ namespace UnityEngine
         // Every GameObject made is in the scene until Destroy
         private protected static readonly List<GameObject> _scene = new List<GameObject>();
 
+        private bool _destroyed;
+
         public virtual string name { get; set; }
 
-        public static void Destroy(GameObject obj)
+        // As in the engine, a destroyed object compares equal to null
+        public static bool operator ==(Object a, Object b) => a is null || a._destroyed ? b is null || b._destroyed : ReferenceEquals(a, b);
+        public static bool operator !=(Object a, Object b) => !(a == b);
+        public override bool Equals(object other) => ReferenceEquals(this, other);
+        public override int GetHashCode() => base.GetHashCode();
+
+        public static void Destroy(Object obj)
         {
-            foreach (Transform child in obj.transform) Destroy(child.gameObject);
-            obj.transform.SetParent(null, false);
-            _scene.Remove(obj);
+            obj._destroyed = true;
+            if (!(obj is GameObject gameObject)) return;
+            foreach (Transform child in gameObject.transform) Destroy(child.gameObject);
+            gameObject.transform.SetParent(null, false);
+            _scene.Remove(gameObject);
         }
 
         public static void DestroyImmediate(GameObject obj) { Destroy(obj); }
@@ -295,7 +305,9 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
+        public Texture2D texture { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
     }
 
     public static class Debug

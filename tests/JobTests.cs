@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The scene and Input are static: one test at a time
@@ -108,14 +109,22 @@ public class JobTests
     {
         Scene scene = Start(("sky.png", png));
         Assert.False(scene.selectionPanel.activeSelf);
+        Texture2D first = scene.contentArea.GetChild(0).GetComponent<Image>().sprite.texture;
         scene.Step("panel");
         Assert.Equal(1, scene.contentArea.childCount);
+        Assert.True(first == null);
 
         scene.Step("pick 1");
         Texture2D background = (Texture2D)scene.rawImage.texture;
         Assert.Equal((2, 3), (background.width, background.height));
         Assert.Equal(TextureWrapMode.Mirror, background.wrapMode);
         Assert.False(scene.selectionPanel.activeSelf);
+
+        // A refresh keeps the picture shown until another is picked
+        scene.Step("panel");
+        Assert.False(background == null);
+        scene.Step("pick 1");
+        Assert.True(background == null);
     }
 
     [Fact]
