@@ -27,10 +27,10 @@ public class BHSimulationManager : MonoBehaviour
     private const double C = 299792458.0;
     private const double SolarMassKg = 1.98847e30;
 
-    [Header("v0.10.0: Scale Management (Smart Scale)")]
+    [Header("Scale Management (Smart Scale)")]
     public double graphRangeKM;
 
-    [Header("v0.10.1: Mass Display")]
+    [Header("Mass Display")]
     public Slider massSlider;
     public TextMeshProUGUI minMassText;
     public TextMeshProUGUI maxMassText;

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using System.IO;
 
 /// <summary>
-/// 背景画像管理 (デバッグログ強化版)
+/// 背景画像管理
 /// </summary>
 public class BackgroundManager : MonoBehaviour
 {
@@ -32,7 +32,7 @@ public class BackgroundManager : MonoBehaviour
         if (!Directory.Exists(_folderPath))
         {
             Directory.CreateDirectory(_folderPath);
-            Debug.Log($"[v0.6.3] フォルダを準備しました: {_folderPath}");
+            Debug.Log($"フォルダを準備しました: {_folderPath}");
         }
         RefreshImageButtons();
     }

@@ -11,10 +11,10 @@ public class BlackHoleController : MonoBehaviour
     [Header("UI Reference")]
     public GameObject selectionPanel;
 
-    [Header("v0.11.3: FOV Settings")]
+    [Header("FOV Settings")]
     public float fovScale = 1.0f;
 
-    [Header("v0.11.2: Power Function Settings")]
+    [Header("Power Function Settings")]
     public bool useAutoAdjustment = true;
     public float strMultiplier = 10.0f;
     public float strExponent = -0.5f;
@@ -28,7 +28,7 @@ public class BlackHoleController : MonoBehaviour
     public float sharpness = 2.0f;
     public float magnification = 1.0f;
 
-    [Header("v0.5.1: Physical Guide")]
+    [Header("Physical Guide")]
     public RectTransform redGuideCircle;
     public float shadowFactor = 2.598f; 
     private bool _isGuideVisible = false;
