@@ -61,8 +61,8 @@ public class BHSimulationManager : MonoBehaviour
 
         // シュヴァルツシルト半径の500倍を10のべき乗で切り捨てたものをレンジとする
         double targetFinalRange = 500 * schwarzschildRadiusKM;
-        double cubeBase = System.Math.Floor(System.Math.Log10(targetFinalRange));
-        graphRangeKM = System.Math.Pow(10, cubeBase);
+        double rangeExponent = System.Math.Floor(System.Math.Log10(targetFinalRange));
+        graphRangeKM = System.Math.Pow(10, rangeExponent);
 
         ScaleBarManager scaleMan = FindObjectOfType<ScaleBarManager>();
         if (scaleMan != null)
@@ -197,8 +197,8 @@ public class BHSimulationManager : MonoBehaviour
 
     public void UpdatePhysicalValues()
     {
-        double poweredValue = massSolar * SolarMassKg;
-        double schwarzschildRadiusM = (2 * G * poweredValue) / (C * C);
+        double massKg = massSolar * SolarMassKg;
+        double schwarzschildRadiusM = (2 * G * massKg) / (C * C);
         schwarzschildRadiusKM = schwarzschildRadiusM / 1000.0;
         
         if (schwarzschildRadiusKM > 0)

@@ -160,8 +160,8 @@ public class BlackHoleController : MonoBehaviour
             redGuideCircle.gameObject.SetActive(_isGuideVisible);
             if (_isGuideVisible)
             {
-                float visualPixelRadius = adjustedSchwarz * 2.0f * rawImage.rectTransform.rect.width;
-                redGuideCircle.sizeDelta = new Vector2(visualPixelRadius, visualPixelRadius);
+                float visualPixelDiameter = adjustedSchwarz * 2.0f * rawImage.rectTransform.rect.width;
+                redGuideCircle.sizeDelta = new Vector2(visualPixelDiameter, visualPixelDiameter);
                 Vector4 center = targetMaterial.GetVector("_BH_Center");
                 Vector2 anchorPos = new Vector2(center.x, center.y);
                 redGuideCircle.anchorMin = redGuideCircle.anchorMax = anchorPos;
