@@ -61,8 +61,8 @@ public class BHSimulationManager : MonoBehaviour
 
         // シュヴァルツシルト半径の500倍を10のべき乗で切り捨てたものをレンジとする
         double targetFinalRange = 500 * schwarzschildRadiusKM;
-        double rangeExponent = System.Math.Floor(System.Math.Log10(targetFinalRange));
-        graphRangeKM = System.Math.Pow(10, rangeExponent);
+        double rangeExponent = Math.Floor(Math.Log10(targetFinalRange));
+        graphRangeKM = Math.Pow(10, rangeExponent);
 
         ScaleBarManager scaleMan = FindObjectOfType<ScaleBarManager>();
         if (scaleMan != null)
@@ -117,7 +117,7 @@ public class BHSimulationManager : MonoBehaviour
 
     public void OnMassSliderChanged(float value)
     {
-        massSolar = (double)value;
+        massSolar = value;
         UpdateCurrentMassText();
         UpdatePhysicalValues();
         UpdateIconPosition(); 
@@ -172,7 +172,7 @@ public class BHSimulationManager : MonoBehaviour
                 float prevMag = (t1.position - t1.deltaPosition - (t2.position - t2.deltaPosition)).magnitude;
                 float currentMag = (t1.position - t2.position).magnitude;
                 float diff = currentMag - prevMag;
-                ApplyDistanceChange(-(double)diff * (scrollSensitivityKM * 0.01));
+                ApplyDistanceChange(-diff * (scrollSensitivityKM * 0.01));
             }
         }
         else if (Input.touchCount == 1)
@@ -188,7 +188,7 @@ public class BHSimulationManager : MonoBehaviour
     public void ApplyDistanceChange(double deltaKM)
     {
         distanceKM += deltaKM;
-        distanceKM = System.Math.Clamp(distanceKM, minDistanceKM, maxDistanceKM);
+        distanceKM = Math.Clamp(distanceKM, minDistanceKM, maxDistanceKM);
 
         UpdatePhysicalValues();
         UpdateIconPosition();

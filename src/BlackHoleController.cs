@@ -104,7 +104,7 @@ public class BlackHoleController : MonoBehaviour
                 if (Mathf.Abs(diff) > 0.01f)
                 {
                     // 距離が変化する場合のみ倍率を操作
-                    double deltaKM = (double)diff * (physicsManager.scrollSensitivityKM * 0.01);
+                    double deltaKM = diff * (physicsManager.scrollSensitivityKM * 0.01);
                     if (System.Math.Clamp(physicsManager.distanceKM - deltaKM, physicsManager.minDistanceKM, physicsManager.maxDistanceKM) != physicsManager.distanceKM)
                     {
                         magnification += diff / Screen.height * 2.0f;
